@@ -1,6 +1,5 @@
 using RABE.Attributes;
 using RABE.Collections;
-using RABE.Constants;
 
 namespace RABE
 {

@@ -788,7 +788,7 @@ namespace RABE
                                 }
                             }
                             opByte.Add((byte)op);
-                            if (Constants.OpcodeEntryTypes[op] != Constants.EntryType.None)
+                            if (Constants.OpcodeEntryTypes[op] != Constants.EntryTypes.None)
                             {
                                 // parts[p] is matched with OpcodeTypes[op][p], so operand p uses
                                 // type slot p.

@@ -1,0 +1,7 @@
+namespace RABE.Attributes
+{
+    public class Deprecated : DefaultAttribute
+    {
+        public Deprecated(jClass _javClass) : base(_javClass) { }
+    }
+}

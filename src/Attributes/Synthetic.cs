@@ -1,0 +1,7 @@
+namespace RABE.Attributes
+{
+    public class Synthetic : DefaultAttribute
+    {
+        public Synthetic(jClass _javClass) : base(_javClass) { }
+    }
+}
