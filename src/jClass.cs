@@ -323,9 +323,9 @@ namespace RABE
                     thisField.Index = fCount + 1;
                     // Raw flags as four hex digits, for example "0009".
                     thisField.AccessFlags = hex[i].ToString("X2") + hex[i + 1].ToString("X2");
-                    // The readable form is built from the two bytes' decimal strings joined
-                    // together. For example, bytes 0x00 and 0x09 give "09", which is 9.
-                    thisField.AccessFlagsReadable = fieldAccessFlagsToReadable(((hex[i].ToString()) + (hex[i + 1].ToString())));
+                    // The readable form is built from the 16-bit flags' decimal text. For
+                    // example, bytes 0x00 and 0x09 give "9".
+                    thisField.AccessFlagsReadable = fieldAccessFlagsToReadable(join(hex[i], hex[i + 1]).ToString());
                     thisField.NameIndex = join(hex[i + 2], hex[i + 3]);
                     thisField.DescriptorIndex = join(hex[i + 4], hex[i + 5]);
                     thisField.AttributesCount = join(hex[i + 6], hex[i + 7]);
@@ -424,7 +424,7 @@ namespace RABE
                     thisMethod.Index = mCount + 1;
                     thisMethod.AccessFlagsShort = this.join(hex[i], hex[i + 1]);
                     thisMethod.AccessFlags = hex[i].ToString("X2") + hex[i + 1].ToString("X2");
-                    thisMethod.AccessFlagsReadable = methodAccessFlagsToReadable(((hex[i].ToString()) + (hex[i + 1].ToString())));
+                    thisMethod.AccessFlagsReadable = methodAccessFlagsToReadable(join(hex[i], hex[i + 1]).ToString());
                     thisMethod.NameIndex = this.join(hex[i + 2], hex[i + 3]);
                     thisMethod.DescriptorIndex = this.join(hex[i + 4], hex[i + 5]);
                     thisMethod.AttributesCount = this.join(hex[i + 6], hex[i + 7]);
@@ -442,8 +442,7 @@ namespace RABE
                         if (aCount == thisMethod.AttributesCount) { break; }
                         ushort attrNameIndex = join(hex[o], hex[o + 1]);
                         // Attributes are dispatched by the Utf8 text their name index points to.
-                        // Any other name adds nothing to atbr and advances neither skip nor aSkip,
-                        // yet it still counts toward aCount.
+                        // Any other name adds nothing to atbr and is skipped by its length.
                         if (constPool[attrNameIndex].ToString() == "Code")
                         {
 
@@ -675,6 +674,12 @@ namespace RABE
                             skip += (short)(6 + attrDepri.Length);
                             aSkip += (short)(5 + attrDepri.Length);
                             atbr.Add(attrDepri); // nothing more cus there are no tables
+                        }
+                        else
+                        {
+                            uint otherLength = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
+                            skip += (short)(6 + otherLength);
+                            aSkip += (short)(5 + otherLength);
                         }
                         aCount++;
                     }
@@ -922,7 +927,7 @@ namespace RABE
         public String AccessFlagsReadable()
         {
             if (constantByteEnd == 0) { ConstantPool.ToString(); }
-            return classAccessFlagsToReadable((hex[constantByteEnd + 1].ToString()) + (hex[constantByteEnd + 2].ToString()));
+            return classAccessFlagsToReadable(join(hex[constantByteEnd + 1], hex[constantByteEnd + 2]).ToString());
         }
         public int ThisClass() { if (constantByteEnd == 0) { ConstantPool.ToString(); } return this.join(hex[constantByteEnd + 3], hex[constantByteEnd + 4]); }
         public int SuperClass() { if (constantByteEnd == 0) { ConstantPool.ToString(); } return this.join(hex[constantByteEnd + 5], hex[constantByteEnd + 6]); }
@@ -944,9 +949,9 @@ namespace RABE
         public int AttributeCount() { if (methodsByteEnd == 0) { methodsByteEnd = this.MethodsByteEnd(); } return this.join(hex[methodsByteEnd + 1], hex[methodsByteEnd + 2]); }
 
         /// <summary>
-        /// The bits map to keywords from the lowest bit up: 0 public, 1 final, 2 super, 3
-        /// interface, 4 abstract. Keywords are prepended and the list is then reversed, so the
-        /// output follows ascending bit order. For example, 9 (binary 1001) gives "public
+        /// The bits map to keywords as the class file format gives them: 0 public, 4 final, 5
+        /// super, 9 interface, 10 abstract. Keywords are prepended and the list is then reversed,
+        /// so the output follows ascending bit order. For example, 513 (0x0201) gives "public
         /// interface".
         /// </summary>
         private String classAccessFlagsToReadable(String accessFlags)
@@ -961,10 +966,10 @@ namespace RABE
                     switch (c)
                     {
                         case 0: rtn = "public " + rtn; break;
-                        case 1: rtn = "final " + rtn; break;
-                        case 2: rtn = "super " + rtn; break;
-                        case 3: rtn = "interface " + rtn; break;
-                        case 4: rtn = "abstract " + rtn; break;
+                        case 4: rtn = "final " + rtn; break;
+                        case 5: rtn = "super " + rtn; break;
+                        case 9: rtn = "interface " + rtn; break;
+                        case 10: rtn = "abstract " + rtn; break;
                     }
                 }
             }
@@ -999,8 +1004,8 @@ namespace RABE
         }
 
         /// <summary>
-        /// Field bits from the lowest up: public, private, protected, static, final, volatile,
-        /// transient. Higher bits are ignored.
+        /// Field bits: 0 public, 1 private, 2 protected, 3 static, 4 final, 6 volatile, 7
+        /// transient. Other bits are ignored.
         /// </summary>
         private String fieldAccessFlagsToReadable(String accessFlags)
         {
@@ -1018,8 +1023,8 @@ namespace RABE
                         case 2: rtn = "protected " + rtn; break;
                         case 3: rtn = "static " + rtn; break;
                         case 4: rtn = "final " + rtn; break;
-                        case 5: rtn = "volatile " + rtn; break;
-                        case 6: rtn = "transient " + rtn; break;
+                        case 6: rtn = "volatile " + rtn; break;
+                        case 7: rtn = "transient " + rtn; break;
                     }
                 }
             }
@@ -1033,8 +1038,8 @@ namespace RABE
         }
 
         /// <summary>
-        /// Method bits from the lowest up: public, private, protected, static, final, synchronized,
-        /// native, abstract, strict. Higher bits are ignored.
+        /// Method bits: 0 public, 1 private, 2 protected, 3 static, 4 final, 5 synchronized, 8
+        /// native, 10 abstract, 11 strict. Other bits are ignored.
         /// </summary>
         private String methodAccessFlagsToReadable(String accessFlags)
         {
@@ -1053,9 +1058,9 @@ namespace RABE
                         case 3: rtn = "static " + rtn; break;
                         case 4: rtn = "final " + rtn; break;
                         case 5: rtn = "synchronized " + rtn; break;
-                        case 6: rtn = "native " + rtn; break;
-                        case 7: rtn = "abstract " + rtn; break;
-                        case 8: rtn = "strict " + rtn; break;
+                        case 8: rtn = "native " + rtn; break;
+                        case 10: rtn = "abstract " + rtn; break;
+                        case 11: rtn = "strict " + rtn; break;
                     }
                 }
             }

@@ -4,6 +4,7 @@
 set -e
 cd "$(dirname "$0")"
 javac --release 8 demo/*.java
+javac --release 8 flags/*.java
 rm -f demo.jar
 jar cf demo.jar demo/*.class demo/readme.txt
 echo "demo archive" | zip -z demo.jar
