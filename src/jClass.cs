@@ -153,8 +153,8 @@ namespace RABE
 
         /// <summary>
         /// Writes the constant's bytes (tag, then fields high byte first) directly after the last
-        /// pool byte, then raises the pool count. Any offset already cached for later sections is
-        /// not moved.
+        /// pool byte, then raises the pool count, by two for a Long or a Double. Offsets already
+        /// cached for later sections move by the bytes inserted.
         /// </summary>
         public void AddConstant(jConstant addConst)
         {
@@ -172,7 +172,7 @@ namespace RABE
                 case Constants.ConstantType.String: hexAdd.AddRange(split((short)addConst.Info["StringIndex"])); break;
                 case Constants.ConstantType.Integer: hexAdd.AddRange(split((int)addConst.Info["Bytes"])); break;
                 case Constants.ConstantType.Float: hexAdd.AddRange(split((int)addConst.Info["Bytes"])); break;
-                case Constants.ConstantType.NameAndType: hexAdd.AddRange(split((int)addConst.Info["NameIndex"])); hexAdd.AddRange(split((int)addConst.Info["DescriptorIndex"])); break;
+                case Constants.ConstantType.NameAndType: hexAdd.AddRange(split((short)addConst.Info["NameIndex"])); hexAdd.AddRange(split((short)addConst.Info["DescriptorIndex"])); break;
                 case Constants.ConstantType.Utf8:
                     hexAdd.AddRange(split(short.Parse(addConst.Info["Length"].ToString())));
                     char[] str = addConst.Info["String"].ToString().ToCharArray();
@@ -188,6 +188,10 @@ namespace RABE
             tmphex.InsertRange((int)constantByteEnd + 1, hexAdd);
             hex = tmphex.ToArray();
             ConstantPoolCount++;
+            if (addConst.Tag == Constants.ConstantType.Long || addConst.Tag == Constants.ConstantType.Double) { ConstantPoolCount++; }
+            if (interfacesByteEnd != 0) { interfacesByteEnd += hexAdd.Count; }
+            if (fieldsByteEnd != 0) { fieldsByteEnd += hexAdd.Count; }
+            if (methodsByteEnd != 0) { methodsByteEnd += hexAdd.Count; }
             // Called only for its side effect: the count no longer matches the cached pool, so the
             // pool is parsed again and constantByteEnd is updated.
             ConstantPool.ToString();
@@ -694,7 +698,7 @@ namespace RABE
         }
         /// <summary>
         /// Same walk as Methods without parsing. It returns the byte before the class attribute
-        /// count, where AddMethod inserts and AttributeCount reads at +1 and +2.
+        /// count: AttributeCount reads at +1 and +2, and AddMethod inserts at +1.
         /// </summary>
         public long MethodsByteEnd()
         {
@@ -727,14 +731,14 @@ namespace RABE
         }
         /// <summary>
         /// Appends a method at the end of the methods table. Missing name, descriptor and "Code"
-        /// strings are added to the pool first. Each AddConstant shifts every later byte, but
-        /// methodsByteEnd is computed before that and is not updated.
+        /// strings are added to the pool first; each AddConstant moves methodsByteEnd with the
+        /// bytes it inserts.
         /// </summary>
         public void AddMethod(jMethod addMethod)
         {
             if (methodsByteEnd == 0) { methodsByteEnd = MethodsByteEnd(); }
             // A -1 index means the lookup found no matching Utf8 entry.
-            addMethod.NameIndex = constPool.LookupUtf8(addMethod.name).NameIndex;
+            addMethod.NameIndex = (int)(constPool.LookupUtf8(addMethod.name)?.Index ?? -1);
             int metCount = MethodCount;
             if (addMethod.NameIndex == -1)
             {
@@ -747,7 +751,7 @@ namespace RABE
                 // The pool length includes the null at slot 0.
                 addMethod.NameIndex = (this.ConstantPool.Length - 1);
             }
-            addMethod.DescriptorIndex = constPool.LookupUtf8(addMethod.descriptor).DescriptorIndex;
+            addMethod.DescriptorIndex = (int)(constPool.LookupUtf8(addMethod.descriptor)?.Index ?? -1);
             if (addMethod.DescriptorIndex == -1)
             {
                 jConstant tmpConst = new jConstant(this);
@@ -795,13 +799,13 @@ namespace RABE
                             opByte.Add((byte)op);
                             if (Constants.OpcodeEntryTypes[op] != Constants.EntryTypes.None)
                             {
-                                // parts[p] is matched with OpcodeTypes[op][p], so operand p uses
-                                // type slot p.
+                                // parts[p] is matched with OpcodeTypes[op][p - 1], since
+                                // OpcodeTypes lists the operands from index 0.
                                 for (int p = 1; p < parts.Length; p++)
                                 {
-                                    if (Constants.OpcodeTypes[op][p] == Constants.Vars.Byte) { opByte.Add(byte.Parse(parts[p])); }
-                                    if (Constants.OpcodeTypes[op][p] == Constants.Vars.Short) { opByte.AddRange(split(short.Parse(parts[p]))); }
-                                    if (Constants.OpcodeTypes[op][p] == Constants.Vars.Int) { opByte.AddRange(split(int.Parse(parts[p]))); }
+                                    if (Constants.OpcodeTypes[op][p - 1] == Constants.Vars.Byte) { opByte.Add(byte.Parse(parts[p])); }
+                                    if (Constants.OpcodeTypes[op][p - 1] == Constants.Vars.Short) { opByte.AddRange(split(short.Parse(parts[p]))); }
+                                    if (Constants.OpcodeTypes[op][p - 1] == Constants.Vars.Int) { opByte.AddRange(split(int.Parse(parts[p]))); }
                                 }
                             }
                         }
@@ -823,9 +827,10 @@ namespace RABE
                     hexAdd.AddRange(split((short)cde.NameIndex));
                     if (cde.ExceptionTable == null) { cde.ExceptionTable = new jExceptionTable[0]; }
                     if (cde.Attributes == null) { cde.Attributes = new DefaultAttribute[0]; }
-                    // The length field written is 18 + code bytes + 8 per exception entry + 8 per
-                    // attribute. For example, 10 code bytes and empty tables give 28.
-                    hexAdd.AddRange(split(18 + cde.CodeByte.Length + (cde.ExceptionTable.Length * 8) + (cde.Attributes.Length * 8)));
+                    // The length field written excludes the 6-byte header: 12 + code bytes + 8 per
+                    // exception entry + 8 per attribute. For example, 10 code bytes and empty
+                    // tables give 22.
+                    hexAdd.AddRange(split(12 + cde.CodeByte.Length + (cde.ExceptionTable.Length * 8) + (cde.Attributes.Length * 8)));
                     hexAdd.AddRange(split((short)cde.MaxStack));
                     hexAdd.AddRange(split((short)cde.MaxLocals));
                     hexAdd.AddRange(split((int)cde.CodeByte.Length));
@@ -846,13 +851,13 @@ namespace RABE
                 }
             }
             List<byte> tmphex = new List<byte>(hex);
-            // The insert point is the byte before the class attribute count, which is right after
-            // the last method.
-            tmphex.InsertRange((int)methodsByteEnd, hexAdd);
+            // The insert point is the class attribute count, right after the last method.
+            tmphex.InsertRange((int)methodsByteEnd + 1, hexAdd);
             hex = tmphex.ToArray();
             List<jMethod> tmpMethods = new List<jMethod>(this.Methods.GetMethods());
             tmpMethods.Add(addMethod);
             methods = new MethodCollection(tmpMethods.ToArray());
+            methodsByteEnd += hexAdd.Count;
             // The count is raised after the insert. Its offset comes before methodsByteEnd, so the
             // insert does not move it.
             MethodCount = metCount + 1;
