@@ -18,8 +18,16 @@ namespace RABE
         public const byte METHODREF = 10;
         public const byte INTERFACEMETHODREF = 11;
         public const byte NAMEANDTYPE = 12;
+        public const byte METHODHANDLE = 15;
+        public const byte METHODTYPE = 16;
+        public const byte DYNAMIC = 17;
+        public const byte INVOKEDYNAMIC = 18;
+        public const byte MODULE = 19;
+        public const byte PACKAGE = 20;
 
         public const byte IINC = 0x84;
+        public const byte TABLESWITCH = 0xAA;
+        public const byte LOOKUPSWITCH = 0xAB;
         public const byte WIDE = 0xC4;
 
         /// <summary>
@@ -37,7 +45,13 @@ namespace RABE
             Fieldref = FIELDREF,
             Methodref = METHODREF,
             InterfaceMethodref = INTERFACEMETHODREF,
-            NameAndType = NAMEANDTYPE
+            NameAndType = NAMEANDTYPE,
+            MethodHandle = METHODHANDLE,
+            MethodType = METHODTYPE,
+            Dynamic = DYNAMIC,
+            InvokeDynamic = INVOKEDYNAMIC,
+            Module = MODULE,
+            Package = PACKAGE
         }
 
         /// <summary>

@@ -63,14 +63,20 @@ namespace RABE
             this.constPool = null;
         }
         /// <summary>
-        /// Clearing constPool forces the pool to be parsed again. The cached offsets and other
-        /// parsed sections are not cleared.
+        /// Clearing constPool, the cached offsets, the other parsed sections and the name makes a
+        /// second Load parse the new file from the start.
         /// </summary>
         public void Load(String fileName)
         {
             this.fileName = fileName;
             hex = System.IO.File.ReadAllBytes(fileName);
             constPool = null;
+            constantByteEnd = interfacesByteEnd = fieldsByteEnd = methodsByteEnd = 0;
+            interfaces = null;
+            fields = null;
+            methods = null;
+            attributes = null;
+            name = null;
         }
         public void Save()
         {
@@ -238,6 +244,12 @@ namespace RABE
                         case Constants.INTEGER: tmpConst.Info.Add("Bytes", readByte4()); tmpConst.Tag = Constants.ConstantType.Integer; break;
                         case Constants.FLOAT: tmpConst.Info.Add("Bytes", readByte4()); tmpConst.Tag = Constants.ConstantType.Float; break;
                         case Constants.NAMEANDTYPE: tmpConst.Info.Add("NameIndex", readByte2()); tmpConst.Info.Add("DescriptorIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.NameAndType; break;
+                        case Constants.METHODHANDLE: tmpConst.Info.Add("ReferenceKind", readByte()); tmpConst.Info.Add("ReferenceIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.MethodHandle; break;
+                        case Constants.METHODTYPE: tmpConst.Info.Add("DescriptorIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.MethodType; break;
+                        case Constants.DYNAMIC: tmpConst.Info.Add("BootstrapMethodAttrIndex", readByte2()); tmpConst.Info.Add("NameAndTypeIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.Dynamic; break;
+                        case Constants.INVOKEDYNAMIC: tmpConst.Info.Add("BootstrapMethodAttrIndex", readByte2()); tmpConst.Info.Add("NameAndTypeIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.InvokeDynamic; break;
+                        case Constants.MODULE: tmpConst.Info.Add("NameIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.Module; break;
+                        case Constants.PACKAGE: tmpConst.Info.Add("NameIndex", readByte2()); tmpConst.Tag = Constants.ConstantType.Package; break;
                         case Constants.UTF8:
                             // The Utf8 length is a byte count, and exactly that many bytes follow.
                             int len = readByte2();
@@ -494,7 +506,20 @@ namespace RABE
                                     // OpcodeOperands gives the fixed operand byte count for each
                                     // opcode. For WIDE followed by IINC, the 5 bytes set below
                                     // cover the iinc opcode, a 2-byte index and a 2-byte constant.
-                                    byte extraOpcode = Constants.OpcodeOperands[hex[opH]];
+                                    int extraOpcode = Constants.OpcodeOperands[hex[opH]];
+                                    // tableswitch and lookupswitch pad to the next pc that is a
+                                    // multiple of 4, then hold 4-byte values: default, low, high
+                                    // and one offset a case, or default, npairs and a match and
+                                    // an offset a pair. The bytes are passed over, not decoded.
+                                    if (thisOpcode == Constants.TABLESWITCH || thisOpcode == Constants.LOOKUPSWITCH)
+                                    {
+                                        long table = opH + 4 - (opH - (o + 14)) % 4;
+                                        long second = (int)join(hex[table + 4], hex[table + 5], hex[table + 6], hex[table + 7]);
+                                        long values = thisOpcode == Constants.TABLESWITCH
+                                            ? 3 + ((int)join(hex[table + 8], hex[table + 9], hex[table + 10], hex[table + 11]) - second + 1)
+                                            : 2 + 2 * second;
+                                        extraOpcode = (int)(table - opH - 1 + 4 * values);
+                                    }
                                     if (thisOpcode == Constants.WIDE)
                                     {
                                         if (hex[opH + 1] == Constants.IINC)
@@ -560,7 +585,7 @@ namespace RABE
                                                 doIinc = false;
                                             } 
                                         }
-                                        else
+                                        else if (Constants.OpcodeTypes[thisOpcode].Count == 1)
                                         {
                                             // A single operand is read big-endian at the width
                                             // given by extraBytes (1 to 4 bytes).
@@ -635,8 +660,8 @@ namespace RABE
                             attrCode.Attributes = codeAtt.ToArray();
                             // skip covers the 6-byte header plus the body. aSkip is one less,
                             // because o++ supplies the last byte.
-                            skip += (short)(6 + attrCode.Length);
-                            aSkip += (short)(5 + attrCode.Length);
+                            skip += (int)(6 + attrCode.Length);
+                            aSkip += (int)(5 + attrCode.Length);
                             atbr.Add(attrCode);
                         }
                         else if (constPool[attrNameIndex].ToString() == "Exceptions")
@@ -682,8 +707,8 @@ namespace RABE
                         else
                         {
                             uint otherLength = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
-                            skip += (short)(6 + otherLength);
-                            aSkip += (short)(5 + otherLength);
+                            skip += (int)(6 + otherLength);
+                            aSkip += (int)(5 + otherLength);
                         }
                         aCount++;
                     }
@@ -721,8 +746,8 @@ namespace RABE
                 {
                     if (aCount == attributesCount) { break; }
                     ushort attrNameIndex = join(hex[o], hex[o + 1]);
-                    skip += (short)(6 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]));
-                    o += (short)(5 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]));
+                    skip += 6 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
+                    o += 5 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                     aCount++;
                 }
                 mCount++;
@@ -772,8 +797,9 @@ namespace RABE
 
             foreach (DefaultAttribute a in addMethod.Attributes)
             {
-                // Only Code attributes are written. Other attribute types in the list produce no
-                // bytes, but they are still included in AttributesCount.
+                // Code, Exceptions, Synthetic and Deprecated attributes are written. Other
+                // attribute types in the list produce no bytes, but they are still included in
+                // AttributesCount.
                 if (a.GetType().Equals(typeof(Code)))
                 {
                     Code cde = (Code)a;
@@ -785,6 +811,9 @@ namespace RABE
                         string[] codeStr = cde.CodeStr.Split('\n');
                         foreach (string ops in codeStr)
                         {
+                            // A blank line, such as one after a trailing newline, holds no
+                            // instruction.
+                            if (ops.Length == 0) { continue; }
                             string[] parts = ops.Split(' ');
                             int op = -1;
                             // Finds the mnemonic in the 256-entry name table. An unknown name
@@ -848,6 +877,29 @@ namespace RABE
                     // Only the count of the Code attribute's own attributes is written. No
                     // attribute bodies follow it.
                     hexAdd.AddRange(split((short)cde.AttributesCount));
+                }
+                else if (a is Exceptions || a is Synthetic || a is Deprecated)
+                {
+                    string attrName = a is Exceptions ? "Exceptions" : a is Synthetic ? "Synthetic" : "Deprecated";
+                    jConstant nameConst = constPool.LookupUtf8(attrName);
+                    if (nameConst == null)
+                    {
+                        jConstant tmpConst = new jConstant(this);
+                        tmpConst.Tag = Constants.ConstantType.Utf8;
+                        tmpConst.Info.Add("String", attrName);
+                        tmpConst.Info.Add("Length", attrName.Length);
+                        AddConstant(tmpConst);
+                        nameConst = ConstantPool[ConstantPool.Length - 1];
+                    }
+                    a.NameIndex = (ushort)nameConst.Index;
+                    hexAdd.AddRange(split((short)a.NameIndex));
+                    // Synthetic and Deprecated have an empty body. Exceptions holds its count,
+                    // written as given, and a 2-byte pool index a thrown class.
+                    Exceptions excep = a as Exceptions;
+                    if (excep == null) { hexAdd.AddRange(split(0)); continue; }
+                    hexAdd.AddRange(split(2 + excep.ExceptionTable.Length * 2));
+                    hexAdd.AddRange(split((short)excep.NumberOfExceptions));
+                    foreach (ushort thrown in excep.ExceptionTable) { hexAdd.AddRange(split((short)thrown)); }
                 }
             }
             List<byte> tmphex = new List<byte>(hex);

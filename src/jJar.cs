@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Ionic.Zip;
 namespace RABE
@@ -55,9 +56,14 @@ namespace RABE
                         // keeps its raw bytes.
                         if (entry.FileName.EndsWith("class"))
                         {
-                            readBuffer = new byte[entry.OpenReader().Length];
-                            entry.OpenReader().Read(readBuffer, 0,
-                                        (int)entry.OpenReader().Length);
+                            // One reader, read to its end: a single Read may return fewer
+                            // bytes than the entry holds.
+                            using (Stream reader = entry.OpenReader())
+                            using (MemoryStream copy = new MemoryStream())
+                            {
+                                reader.CopyTo(copy);
+                                readBuffer = copy.ToArray();
+                            }
                             classes.Add(new jClass(this,readBuffer));
                             // Name is the entry path without ".class", so "a/b/C.class" becomes
                             // "a/b/C". Save and SaveAs append ".class" again, giving the same
@@ -67,14 +73,18 @@ namespace RABE
                         }
                         else
                         {
-                            byte[] hex = new byte[entry.OpenReader().Length];
-                            entry.OpenReader().Read(hex, 0,
-                                        (int)entry.OpenReader().Length);
+                            byte[] hex;
+                            using (Stream reader = entry.OpenReader())
+                            using (MemoryStream copy = new MemoryStream())
+                            {
+                                reader.CopyTo(copy);
+                                hex = copy.ToArray();
+                            }
                             files.Add(new OtherFile(entry.FileName,hex));
                             hex = null;
                         }
                     }
-                    // Kept so SaveAs can write the archive comment back.
+                    // Kept so Save and SaveAs can write the archive comment back.
                     comment = zip.Comment;
                 }
             }
@@ -95,6 +105,7 @@ namespace RABE
                 {
                     zip.AddEntry(f.name,f.hex);
                 }
+                zip.Comment = comment;
                 zip.Save(fileName);
             }
         }

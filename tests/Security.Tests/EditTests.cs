@@ -67,13 +67,23 @@ namespace Security.Tests
             string loop = "iconst_0\nistore_0\niinc 0 1\niload_0\nbipush 10\nif_icmplt -6\nsipush -300\niload_0\niadd\nireturn";
             cls.AddMethod(Method(cls, "label", "()Ljava/lang/String;", 1, 0, label));
             cls.AddMethod(Method(cls, "loop", "()I", 2, 1, loop));
+            jMethod fails = Method(cls, "fails", "()V", 0, 0, "return");
+            Exceptions throws = new Exceptions(cls);
+            throws.NumberOfExceptions = 1;
+            throws.ExceptionTable = cls.Methods.LookupMethod("save").Attributes.OfType<Exceptions>().Single().ExceptionTable;
+            fails.Attributes = new DefaultAttribute[] { fails.Attributes[0], throws, new Deprecated(cls) };
+            fails.AttributesCount = 3;
+            cls.AddMethod(fails);
 
             string saved = ReadTests.Temp("edited.jar");
             jar.SaveAs(saved);
             jClass reopened = new jJar(saved).LookupClass("demo/Counter");
-            Assert.Equal(new[] { "<init>", "increment", "area", "run", "total", "parse", "save", "describe", "label", "loop" },
+            Assert.Equal(new[] { "<init>", "increment", "area", "run", "total", "parse", "save", "describe", "label", "loop", "fails" },
                 reopened.Methods.GetMethods().Skip(1).Select(m => m.Name));
-            Assert.Equal(before.Concat(new[] { label, loop }), reopened.Methods.GetMethods().Skip(1).Select(m => m.getCode().CodeStr));
+            Assert.Equal(before.Concat(new[] { label, loop, "return" }), reopened.Methods.GetMethods().Skip(1).Select(m => m.getCode().CodeStr));
+            DefaultAttribute[] written = reopened.Methods.LookupMethod("fails").Attributes;
+            Assert.Equal(new[] { typeof(Code), typeof(Exceptions), typeof(Deprecated) }, written.Skip(1).Select(a => a.GetType()));
+            Assert.Equal("java/io/IOException", reopened.ConstantPool[((Exceptions)written[2]).ExceptionTable.Single()].ToString());
             Code added = reopened.Methods.LookupMethod("loop").getCode();
             Assert.Equal(new[] { 2, 1 }, new int[] { added.MaxStack, added.MaxLocals });
             Assert.Equal("()I", reopened.ConstantPool[reopened.Methods.LookupMethod("loop").DescriptorIndex].ToString());

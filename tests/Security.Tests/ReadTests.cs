@@ -58,6 +58,14 @@ namespace Security.Tests
             Assert.Equal(4, new jClass(null, other).Minor());
             Assert.Equal(3, new jClass(null, copy).Minor());
 
+            // A second Load parses the new file from the start.
+            Assert.Equal(3, cls.Fields.Length - 1);
+            Assert.Equal(8, cls.Methods.Length - 1);
+            cls.Load(Data("demo/Main.class"));
+            Assert.Equal("demo/Main", cls.ConstantPool[cls.ThisClass()].ToString());
+            Assert.Empty(cls.Fields.Cast<jField>());
+            Assert.Equal(new[] { "<init>", "main" }, cls.Methods.GetMethods().Skip(1).Select(m => m.Name));
+
             Assert.Throws<FileNotFoundException>(() => new jClass(null, File.ReadAllBytes(copy)).Save());
         }
 
@@ -91,6 +99,15 @@ namespace Security.Tests
             Assert.Equal(Constants.ConstantType.Long, cls.ConstantPool[24].Tag);
             Assert.Same(cls.ConstantPool[24], cls.ConstantPool[25]);
             Assert.Equal("java/lang/Integer/parseInt (Ljava/lang/String;)I", cls.ConstantPool[26].ToString());
+
+            // A lambda brings InvokeDynamic, MethodHandle and MethodType entries into the pool.
+            jClass pick = new jClass(null, Data("code/Pick.class"));
+            Assert.Equal(Constants.ConstantType.InvokeDynamic, pick.ConstantPool[7].Tag);
+            Assert.Equal("getAsInt", pick.ConstantPool[7].Name);
+            Assert.Equal(Constants.ConstantType.MethodHandle, pick.ConstantPool[33].Tag);
+            Assert.Equal("code/Pick/lambda$later$0 (I)I", pick.ConstantPool[34].ToString());
+            Assert.Equal(new[] { "SourceFile", "BootstrapMethods", "InnerClasses" },
+                pick.Attributes.Select(a => pick.ConstantPool[a.NameIndex].ToString()));
         }
 
         [Fact]
@@ -124,6 +141,13 @@ namespace Security.Tests
             Assert.Equal("java/io/IOException", cls.ConstantPool[throws.ExceptionTable[0]].ToString());
 
             Assert.Null(new jJar(Data("demo.jar")).LookupClass("demo/Shape").Methods.LookupMethod("area").getCode());
+
+            // The switches' padding and tables are passed over, and the code after them is read.
+            jClass pick = new jClass(null, Data("code/Pick.class"));
+            Assert.Equal("iload_0\ntableswitch\nbipush 10\nireturn\nbipush 20\nireturn\nbipush 30\nireturn\niload_0\nbipush 7\niadd\nireturn",
+                pick.Methods.LookupMethod("dense").getCode().CodeStr);
+            Assert.Equal("iload_0\niconst_2\nimul\nlookupswitch\nbipush 10\nireturn\nbipush 20\nireturn\niload_0\nbipush 7\nisub\nireturn",
+                pick.Methods.LookupMethod("sparse").getCode().CodeStr);
         }
 
         [Fact]
@@ -134,6 +158,14 @@ namespace Security.Tests
             Assert.Equal("SourceFile", cls.ConstantPool[source.NameIndex].ToString());
             Assert.Equal(2u, source.Length);
             Assert.Equal("Counter.java", cls.ConstantPool[source.Info[0] * 256 + source.Info[1]].ToString());
+
+            // The static initializer's Code attribute is longer than 32 KB. The walk to the class
+            // attributes is taken alone, then as the method parse leaves it.
+            Assert.Equal(1, new jClass(null, Data("code/Big.class")).AttributeCount());
+            jClass big = new jClass(null, Data("code/Big.class"));
+            Assert.Equal(new[] { "<init>", "<clinit>" }, big.Methods.GetMethods().Skip(1).Select(m => m.Name));
+            Assert.EndsWith("sipush 5999\niastore\nputstatic 7\nreturn", big.Methods.LookupMethod("<clinit>").getCode().CodeStr);
+            Assert.Equal("SourceFile", big.ConstantPool[big.Attributes.Single().NameIndex].ToString());
         }
 
         [Fact]
