@@ -513,7 +513,7 @@ namespace RABE
                                     // an offset a pair. The bytes are passed over, not decoded.
                                     if (thisOpcode == Constants.TABLESWITCH || thisOpcode == Constants.LOOKUPSWITCH)
                                     {
-                                        long table = opH + 4 - (opH - (o + 14)) % 4;
+                                        long table = opH + 4 - thisOpcodeList.Last().HexPos % 4;
                                         long second = (int)join(hex[table + 4], hex[table + 5], hex[table + 6], hex[table + 7]);
                                         long values = thisOpcode == Constants.TABLESWITCH
                                             ? 3 + ((int)join(hex[table + 8], hex[table + 9], hex[table + 10], hex[table + 11]) - second + 1)
