@@ -463,7 +463,7 @@ namespace RABE
                         {
 
                             Code attrCode = new Code(this);
-                            attrCode.NameIndex = (ushort)attrNameIndex;
+                            attrCode.NameIndex = attrNameIndex;
                             // Layout after the name: length (4 bytes), max_stack (2), max_locals
                             // (2), code_length (4). The bytecode starts at o + 14.
                             attrCode.Length = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
@@ -472,7 +472,7 @@ namespace RABE
                             attrCode.CodeLength = this.join(hex[o + 10], hex[o + 11], hex[o + 12], hex[o + 13]);
                             // Stops before reading past the buffer when code_length is larger than
                             // the file.
-                            if (o + 14 + (long)attrCode.CodeLength > hex.Length) { throw new IndexOutOfRangeException("Code length exceeds class file size"); }
+                            if (o + 14 + attrCode.CodeLength > hex.Length) { throw new IndexOutOfRangeException("Code length exceeds class file size"); }
                             attrCode.CodeByte = new byte[attrCode.CodeLength];
                             int extraBytes = 0;
                             int extraVarInts = 0;
@@ -495,7 +495,7 @@ namespace RABE
                                     thisOpcodeList.Add(new jInstruction(this, hex[opH], thisMethod));
                                     // HexPos is the offset from the start of the code array, which
                                     // is the pc.
-                                    thisOpcodeList.Last().HexPos = (opH - (o) - 14);
+                                    thisOpcodeList.Last().HexPos = opH - o - 14;
                                     thisOpcodeList.Last().LineNumer = lineNumber;
                                     if (thisOpcodeList.Count > 2)
                                     {
@@ -550,19 +550,19 @@ namespace RABE
                                             int plus = 0;
                                             // Operand sizes come from OpcodeTypes, in order. plus
                                             // is the running offset of the next operand.
-                                            if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op1 = (uint)hex[opH]; plus++; }
-                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op1 = (uint)(this.join(hex[opH], hex[opH + 1])); plus += 2; }
-                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op1 = (uint)(this.join(hex[opH], hex[opH + 1], hex[opH + 2], hex[opH + 3])); plus += 4; }
+                                            if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op1 = hex[opH]; plus++; }
+                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op1 = this.join(hex[opH], hex[opH + 1]); plus += 2; }
+                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op1 = this.join(hex[opH], hex[opH + 1], hex[opH + 2], hex[opH + 3]); plus += 4; }
                                             c++;
-                                            if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op2 = (uint)hex[opH + plus]; plus++; }
-                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op2 = (uint)(this.join(hex[opH + plus], hex[opH + 1 + plus])); plus += 2; }
-                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op2 = (uint)(this.join(hex[opH + plus], hex[opH + 1 + plus], hex[opH + 2 + plus], hex[opH + 3 + plus])); plus += 4; }
+                                            if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op2 = hex[opH + plus]; plus++; }
+                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op2 = this.join(hex[opH + plus], hex[opH + 1 + plus]); plus += 2; }
+                                            else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op2 = this.join(hex[opH + plus], hex[opH + 1 + plus], hex[opH + 2 + plus], hex[opH + 3 + plus]); plus += 4; }
                                             if (Constants.OpcodeTypes[thisOpcode].Count > 2)
                                             {
                                                 c++;
-                                                if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op3 = (uint)hex[opH + plus]; }
-                                                else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op3 = (uint)(this.join(hex[opH + plus], hex[opH + 1 + plus])); }
-                                                else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op3 = (uint)(this.join(hex[opH + plus], hex[opH + 1 + plus], hex[opH + 2 + plus], hex[opH + 3 + plus])); }
+                                                if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Byte) { op3 = hex[opH + plus]; }
+                                                else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Short) { op3 = this.join(hex[opH + plus], hex[opH + 1 + plus]); }
+                                                else if (Constants.OpcodeTypes[thisOpcode][c] == Constants.Vars.Int) { op3 = this.join(hex[opH + plus], hex[opH + 1 + plus], hex[opH + 2 + plus], hex[opH + 3 + plus]); }
                                                 thisOpcodeList[thisOpcodeList.Count - 1].Params = new uint[3] { op1, op2, op3 };
                                             }
                                             else { thisOpcodeList[thisOpcodeList.Count - 1].Params = new uint[2] { op1, op2 }; }
@@ -573,7 +573,7 @@ namespace RABE
                                             // 2-byte constant that follow it.
                                             if (doIinc) { 
                                                 thisOpcodeList.Add(new jInstruction(this, hex[opH], thisMethod));
-                                                thisOpcodeList.Last().HexPos = (opH - (o) - 14);
+                                                thisOpcodeList.Last().HexPos = opH - o - 14;
                                                 thisOpcodeList.Last().LineNumer = lineNumber;
                                                 if (thisOpcodeList.Count > 2)
                                                 {
@@ -590,10 +590,10 @@ namespace RABE
                                             // A single operand is read big-endian at the width
                                             // given by extraBytes (1 to 4 bytes).
                                             uint val = 0;
-                                            if (extraBytes == 1) { val = (uint)(hex[opH]); }
-                                            else if (extraBytes == 2) { val = (uint)(this.join(hex[opH], hex[opH + 1])); }
-                                            else if (extraBytes == 3) { val = (uint)(this.join(hex[opH], hex[opH + 1], hex[opH + 2])); }
-                                            else if (extraBytes == 4) { val = (uint)(this.join(hex[opH], hex[opH + 1], hex[opH + 2], hex[opH + 3])); }
+                                            if (extraBytes == 1) { val = hex[opH]; }
+                                            else if (extraBytes == 2) { val = this.join(hex[opH], hex[opH + 1]); }
+                                            else if (extraBytes == 3) { val = this.join(hex[opH], hex[opH + 1], hex[opH + 2]); }
+                                            else if (extraBytes == 4) { val = this.join(hex[opH], hex[opH + 1], hex[opH + 2], hex[opH + 3]); }
                                             thisOpcodeList[thisOpcodeList.Count - 1].Params = new uint[1] { val };
                                         }
                                         // extraVarInts is set to the operand count here, and the
@@ -667,7 +667,7 @@ namespace RABE
                         else if (constPool[attrNameIndex].ToString() == "Exceptions")
                         {
                             Exceptions attrExcep = new Exceptions(this);
-                            attrExcep.NameIndex = (ushort)attrNameIndex;
+                            attrExcep.NameIndex = attrNameIndex;
                             attrExcep.Length = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                             attrExcep.NumberOfExceptions = this.join(hex[o + 6], hex[o + 7]);
                             List<ushort> et = new List<ushort>();
@@ -689,7 +689,7 @@ namespace RABE
                         else if (constPool[attrNameIndex].ToString() == "Synthetic")
                         {
                             Synthetic attrSynth = new Synthetic(this);
-                            attrSynth.NameIndex = (ushort)attrNameIndex;
+                            attrSynth.NameIndex = attrNameIndex;
                             attrSynth.Length = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                             skip += (short)(6 + attrSynth.Length);
                             aSkip += (short)(5 + attrSynth.Length);
@@ -698,7 +698,7 @@ namespace RABE
                         else if (constPool[attrNameIndex].ToString() == "Deprecated")
                         {
                             Deprecated attrDepri = new Deprecated(this);
-                            attrDepri.NameIndex = (ushort)attrNameIndex;
+                            attrDepri.NameIndex = attrNameIndex;
                             attrDepri.Length = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                             skip += (short)(6 + attrDepri.Length);
                             aSkip += (short)(5 + attrDepri.Length);
@@ -862,7 +862,7 @@ namespace RABE
                     hexAdd.AddRange(split(12 + cde.CodeByte.Length + (cde.ExceptionTable.Length * 8) + (cde.Attributes.Length * 8)));
                     hexAdd.AddRange(split((short)cde.MaxStack));
                     hexAdd.AddRange(split((short)cde.MaxLocals));
-                    hexAdd.AddRange(split((int)cde.CodeByte.Length));
+                    hexAdd.AddRange(split(cde.CodeByte.Length));
                     hexAdd.AddRange(cde.CodeByte);
                     // ExceptionTableLength is written as given and is not taken from
                     // ExceptionTable.Length.

@@ -118,7 +118,7 @@ namespace RABE
                                             // since the same member can sit at a different pool
                                             // index in each class.
                                             if (instruction.ParamsType == Constants.EntryTypes.ConstantPool &&
-                                                (long) (ulong) instruction.Params[0] == constantSame.Index)
+                                                instruction.Params[0] == constantSame.Index)
                                                 uses.Add(instruction);
                                         }
                                 }
@@ -133,7 +133,7 @@ namespace RABE
                             foreach (jInstruction instruction in method.getCode().Instructions)
                             {
                                 if (instruction.ParamsType == Constants.EntryTypes.ConstantPool &&
-                                    (long) (ulong) instruction.Params[0] == Index)
+                                    instruction.Params[0] == Index)
                                     uses.Add(instruction);
                             }
                     }
@@ -149,7 +149,7 @@ namespace RABE
                         foreach (jInstruction instruction in method.getCode().Instructions)
                         {
                             if (instruction.ParamsType == Constants.EntryTypes.ConstantPool &&
-                                (long) (ulong) instruction.Params[0] == Index)
+                                instruction.Params[0] == Index)
                                 uses.Add(instruction);
                         }
                 }
