@@ -164,7 +164,7 @@ namespace RABE
         /// </summary>
         public void AddConstant(jConstant addConst)
         {
-            ConstantCollection tmp = ConstantPool;
+            ConstantPool.ToString();
             List<byte> hexAdd = new List<byte>();
             hexAdd.Add((byte)addConst.Tag);
             switch (addConst.Tag)
@@ -255,10 +255,9 @@ namespace RABE
                             int len = readByte2();
                             tmpConst.Info.Add("Length", len);
                             StringBuilder s = new StringBuilder();
-                            long hexStart = pos;
                             // The loop runs len times. Each byte becomes one char, so multi-byte
                             // sequences are not combined.
-                            for (long y = (hexStart + 1); y < (hexStart + 1 + (long)len); y++)
+                            for (int y = 0; y < len; y++)
                             {
                                 s.Append(Convert.ToChar(readByte()));
                             }
@@ -275,8 +274,7 @@ namespace RABE
                 // constantByteEnd is the offset of the last pool byte. The access flags,
                 // this_class, super_class and interface count are found at +1 to +8 from it.
                 constantByteEnd = (pos - 1);
-                jConstant[] tmpArr = tmp.ToArray();
-                constPool = new ConstantCollection(tmpArr);
+                constPool = new ConstantCollection(tmp.ToArray());
                 constantGrabTime = (GetTickCount() - start);
                 return constPool;
             }
@@ -680,14 +678,12 @@ namespace RABE
                             skip += (short)(6 + attrExcep.Length);
                             aSkip += (short)(5 + attrExcep.Length);
                             attrExcep.ExceptionTable = et.ToArray();
-                            et.Clear();
-                            // Synthetic and Deprecated have a length of 0, so only the 6-byte
-                            // header is skipped.
-                            et = null;
                             atbr.Add(attrExcep);
                         }
                         else if (constPool[attrNameIndex].ToString() == "Synthetic")
                         {
+                            // Synthetic and Deprecated have a length of 0, so only the 6-byte
+                            // header is skipped.
                             Synthetic attrSynth = new Synthetic(this);
                             attrSynth.NameIndex = attrNameIndex;
                             attrSynth.Length = this.join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
@@ -738,14 +734,12 @@ namespace RABE
                 if (skip > 0) { skip--; continue; }
                 // i is the first byte after the last method.
                 if (methodCount == mCount) { returnVal = i; break; }
-                jMethod thisMethod = new jMethod(this);
                 int attributesCount = this.join(hex[i + 6], hex[i + 7]);
                 skip = 7;
                 int aCount = 0;
                 for (long o = (i + 8); o < hex.Length; o++)
                 {
                     if (aCount == attributesCount) { break; }
-                    ushort attrNameIndex = join(hex[o], hex[o + 1]);
                     skip += 6 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                     o += 5 + join(hex[o + 2], hex[o + 3], hex[o + 4], hex[o + 5]);
                     aCount++;

@@ -69,7 +69,6 @@ namespace RABE
                             // "a/b/C". Save and SaveAs append ".class" again, giving the same
                             // entry path.
                             classes.Last().Name = entry.FileName.Replace(".class", "");
-                            readBuffer = null;
                         }
                         else
                         {
@@ -81,7 +80,6 @@ namespace RABE
                                 hex = copy.ToArray();
                             }
                             files.Add(new OtherFile(entry.FileName,hex));
-                            hex = null;
                         }
                     }
                     // Kept so Save and SaveAs can write the archive comment back.
