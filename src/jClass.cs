@@ -288,13 +288,13 @@ namespace RABE
                 // Calling ConstantPool only for its side effect of setting constantByteEnd. The
                 // same check appears wherever the offset is needed.
                 if (constantByteEnd == 0) { ConstantPool.ToString(); }
-                int interfaceCount = this.InterfaceCount()*2; //*2 to get byte size
+                int interfaceBytes = this.InterfaceCount()*2; //*2 to get byte size
                 List<String> tmp = new List<string>();
                 // Slot 0 is null to keep indexes 1-based.
                 tmp.Add(null);
                 // Interfaces start 9 bytes after the pool end, after the flags, this, super and
                 // count. Each entry is a 2-byte pool index and is kept as its decimal text.
-                for (long i = constantByteEnd+9; i < constantByteEnd+9+interfaceCount; i=i+2)
+                for (long i = constantByteEnd+9; i < constantByteEnd+9+interfaceBytes; i=i+2)
                 {
                     tmp.Add(this.join(hex[i],hex[i+1]).ToString());
                 }
@@ -427,7 +427,7 @@ namespace RABE
                 int methodCount = this.MethodCount;
                 List<jMethod> method = new List<jMethod>();
                 method.Add(null);
-                StringBuilder hexSB = new StringBuilder();
+                StringBuilder listing = new StringBuilder();
                 // Same skip scheme as Fields. methodsByteEnd ends up as the byte before the class
                 // attribute count.
                 for (long i = (fieldsByteEnd + 3); i < hex.Length; i++)
@@ -530,7 +530,7 @@ namespace RABE
                                     // An opcode with no operands is written to the listing at
                                     // once. Otherwise it is written after its last operand byte.
                                     if (extraOpcode > 0) { extraBytes = extraOpcode; extraVarInts = 0; }
-                                    else { hexSB.Append(thisOpcodeList.Last().ToString() + "\n"); }
+                                    else { listing.Append(thisOpcodeList.Last().ToString() + "\n"); }
                                 }
                                 else
                                 {
@@ -602,7 +602,7 @@ namespace RABE
                                     extraBytes--;
                                     // After the last operand byte, the instruction is written to
                                     // the listing with its params.
-                                    if (extraBytes == 0) { hexSB.Append(thisOpcodeList.Last().ToString() + "\n"); continue; }
+                                    if (extraBytes == 0) { listing.Append(thisOpcodeList.Last().ToString() + "\n"); continue; }
                                 }
                             }
                             if (thisOpcodeList.Count > 2)
@@ -613,8 +613,8 @@ namespace RABE
                             attrCode.Instructions = new InstructionCollection(thisOpcodeList.ToArray());
                             // Drops the trailing newline. This needs at least one instruction,
                             // because an empty listing has length 0.
-                            attrCode.CodeStr = hexSB.ToString().Substring(0, hexSB.Length - 1);
-                            hexSB.Clear();
+                            attrCode.CodeStr = listing.ToString().Substring(0, listing.Length - 1);
+                            listing.Clear();
                             // The exception table follows the code array: a 2-byte count, then 8
                             // bytes per entry (start, end, handler, catch type).
                             long cHex = (o + 14 + attrCode.CodeLength);
